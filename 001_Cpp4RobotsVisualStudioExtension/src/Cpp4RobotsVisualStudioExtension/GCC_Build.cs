@@ -1,0 +1,179 @@
+using System;
+
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Shell.Interop;
+using EnvDTE;
+using EnvDTE80;
+
+
+namespace Cpp4RobotsVisualStudioExtension
+{
+    /// <summary>
+    /// Parses GCC compiler and linker output lines into file, line, message and severity for the
+    /// error list.
+    /// </summary>
+    class GCC_Build
+    {
+        public enum E_ErrorType
+        {
+            Err_Type_None,                  // Not Valid
+            Err_Type_Error,
+            Err_Type_Warning,
+        }
+
+        /// <summary>
+        /// Expects "file:line:col: error|warning: text". The first colon is skipped so that a
+        /// drive-letter path like "C:\a.c" stays whole. A path without a drive letter is cut at the
+        /// line number, for example "a.c:12:3: error: x" gives the file "a.c:12". A line field that
+        /// is not a number throws from uint.Parse.
+        /// </summary>
+        public static bool Output_ParseString_Compile( String sLine, ref String outFile, ref uint outLine, ref String outText, ref E_ErrorType outErrType)
+        {
+            outErrType = E_ErrorType.Err_Type_None;
+
+            int index = sLine.IndexOf("error:");
+
+            if (index < 0)
+            {
+                index = sLine.IndexOf("warning:");
+                if (index < 0)
+                {
+                    return false;
+                }
+
+                outErrType = E_ErrorType.Err_Type_Warning;
+            }
+            else
+            {
+                outErrType = E_ErrorType.Err_Type_Error;
+            }
+
+            index = sLine.IndexOf(':');
+            if (index < 0)
+            {
+                return false;
+            }
+            int oldIndex = index + 1;
+
+            index = sLine.IndexOf(':', oldIndex);
+            if (index < 0)
+            {
+                return false;
+            }
+
+            outFile = sLine.Substring(0, index);
+
+            oldIndex = index + 1;
+            index = sLine.IndexOf(':', oldIndex);
+            if (index < 0)
+            {
+                return false;
+            }
+            String sNum = sLine.Substring(oldIndex, index - oldIndex);
+            outLine = uint.Parse(sNum);
+
+            oldIndex = index + 1;
+            index = sLine.IndexOf(':', oldIndex);
+            if (index < 0)
+            {
+                return false;
+            }
+
+            // The text starts after the fourth colon, which is after the column in "C:\a.c:12:3:
+            // error: x".
+            outText = sLine.Substring(index + 1);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Recognizes "undefined", "multiple" and "file not recognized" messages,
+        /// case-insensitively. Only the "undefined" branch takes a line number; the other two take
+        /// everything before the last colon ahead of the match as the file.
+        /// </summary>
+        public static bool Output_ParseString_Link(String sLine, ref String outFile, ref uint outLine, ref String outText, ref E_ErrorType outErrType)
+        {
+            outLine = 0;
+            outErrType = E_ErrorType.Err_Type_None;
+
+            String sTemp = sLine.ToLower();
+
+            int findUndefined = sTemp.IndexOf("undefined");
+            if (findUndefined >= 0)
+            {
+                outErrType = E_ErrorType.Err_Type_Error;
+
+                outText = sLine;
+                int findLastColon = sLine.LastIndexOf(':', findUndefined);
+                if (findLastColon < 0)
+                {
+                    return true;
+                }
+                // The two colons nearest before the match enclose the line number in "file:12:
+                // undefined ...". When the line field is not a number, outLine is 0 and the file
+                // still gets the text before it.
+                int findLastColon2 = sLine.LastIndexOf(':', findLastColon - 1);
+                if (findLastColon2 < 0)
+                {
+                    return true;
+                }
+
+                outFile = sLine.Substring(0, findLastColon2);
+                try
+                {
+                    String sNum = sLine.Substring(findLastColon2 + 1, findLastColon - findLastColon2 - 1);
+                    outLine = UInt32.Parse(sNum);
+                }
+                catch (Exception)
+                {
+                    outLine = 0;
+                }
+
+                outText = sLine.Substring(findUndefined);
+
+                return true;
+            }
+            else
+            {
+                findUndefined = sTemp.IndexOf("multiple");
+                if (findUndefined >= 0)
+                {
+                    outErrType = E_ErrorType.Err_Type_Error;
+
+                    outText = sLine;
+                    int findLastColon = sLine.LastIndexOf(':', findUndefined);
+                    if (findLastColon < 0)
+                    {
+                        return true;
+                    }
+
+                    outFile = sLine.Substring(0, findLastColon);
+                    outText = sLine.Substring(findUndefined);
+                    return true;
+                }
+                else
+                {
+                    findUndefined = sTemp.IndexOf("file not recognized");
+                    if (findUndefined >= 0)
+                    {
+                        outErrType = E_ErrorType.Err_Type_Error;
+
+                        outText = sLine;
+                        int findLastColon = sLine.LastIndexOf(':', findUndefined);
+                        if (findLastColon < 0)
+                        {
+                            return true;
+                        }
+
+                        outFile = sLine.Substring(0, findLastColon);
+                        outText = sLine.Substring(findUndefined);
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+    }
+}
