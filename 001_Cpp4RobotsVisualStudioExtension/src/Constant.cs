@@ -48,6 +48,21 @@ internal static class Constant_CommandID
 };
 
 
+// Target extension
+internal static class Constant_TargetExt
+{
+    /// <summary>
+    /// $(TargetExt) of an EV3 program. It tells an EV3 project from any other C++ project.
+    /// </summary>
+    public const string TargetExt_LegoEV3 = ".elf";
+
+    public static bool isProject_Cpp4Robots(string inTargetExt)
+    {
+        return string.Equals(inTargetExt, TargetExt_LegoEV3, StringComparison.OrdinalIgnoreCase);
+    }
+};
+
+
 // Target Device Type
 internal static class Constant_TargetDeviceType
 {

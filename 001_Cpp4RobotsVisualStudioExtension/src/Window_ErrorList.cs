@@ -8,9 +8,9 @@ using EnvDTE;
 using EnvDTE100;
 using EnvDTE90;
 using EnvDTE80;
-using MLV4_LIB;
 using System.Security.Policy;
 using Cpp4Robots_Extension;
+using Cpp4RobotsVisualStudioExtension;
 
 using OutputWindow = Microsoft.VisualStudio.Shell.Interop.IVsOutputWindow;
 using Interop = Microsoft.VisualStudio.Shell.Interop;

@@ -6,7 +6,6 @@ using EnvDTE;
 using EnvDTE100;
 using EnvDTE90;
 using EnvDTE80;
-using MLV4_LIB;
 
 using Interop = Microsoft.VisualStudio.Shell.Interop;
 using Shell = Microsoft.VisualStudio.Shell;

@@ -260,7 +260,7 @@ namespace Cpp4RobotsVisualStudioExtension
                 // The cast throws for projects that are not C++ projects.
                 VCProject proj = (VCProject)pj.Object;
 
-                foreach (VCConfiguration config in proj.Configurations)
+                foreach (VCConfiguration config in (IVCCollection)proj.Configurations)
                 {
                     if (config == null)
                     { 
@@ -282,7 +282,7 @@ namespace Cpp4RobotsVisualStudioExtension
                         continue;               // error .. 정상적이지 않은 프로젝트
                     }
 
-                    VCCLCompilerTool vcCLCompilerTool = ((IVCCollection)config.Tools).Item("VCCLCompilerTool");
+                    VCCLCompilerTool vcCLCompilerTool = (VCCLCompilerTool)((IVCCollection)config.Tools).Item("VCCLCompilerTool");
 
                     if (string.IsNullOrEmpty(vcCLCompilerTool.AdditionalIncludeDirectories)
                         == true

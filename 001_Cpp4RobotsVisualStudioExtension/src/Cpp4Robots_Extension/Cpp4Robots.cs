@@ -13,6 +13,9 @@ using EnvDTE;
 using EnvDTE100;
 using EnvDTE90;
 
+using Cpp4RobotsVisualStudioExtension;
+using Solution = Cpp4RobotsVisualStudioExtension.Solution;
+
 namespace Cpp4Robots_Extension
 {    
     //
@@ -364,18 +367,18 @@ namespace Cpp4Robots_Extension
             if (tWindow != null)
             {
                 // If the active window already meets all three conditions, the loop is skipped.
-                if (tWindow.HWnd == 0 || tWindow.Type != EnvDTE.vsWindowType.vsWindowTypeDocument || tWindow.LinkedWindowFrame != null)
+                if (tWindow.HWnd == IntPtr.Zero || tWindow.Type != EnvDTE.vsWindowType.vsWindowTypeDocument || tWindow.LinkedWindowFrame != null)
                 {
                     do
                     {
                         tWindow = tWindow.LinkedWindowFrame;
-                    } while (tWindow != null && (tWindow.HWnd == 0 || tWindow.Type != EnvDTE.vsWindowType.vsWindowTypeDocument || tWindow.LinkedWindowFrame != null));
+                    } while (tWindow != null && (tWindow.HWnd == IntPtr.Zero || tWindow.Type != EnvDTE.vsWindowType.vsWindowTypeDocument || tWindow.LinkedWindowFrame != null));
                 }
             }
 
             if (tWindow != null)
             {
-                m_HWND_VisualStudio_Main = tWindow.HWnd;
+                m_HWND_VisualStudio_Main = tWindow.HWnd.ToInt32();
             }
 
 
