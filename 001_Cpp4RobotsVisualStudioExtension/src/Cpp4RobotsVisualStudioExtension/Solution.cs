@@ -230,9 +230,9 @@ namespace Cpp4RobotsVisualStudioExtension
             }
 
             IVsHierarchy[] I_IVsHierarchy = new IVsHierarchy[1];
+            List<IVsHierarchy> I_Hierarchies = new List<IVsHierarchy>();
             uint I_uiFetched = 0;
-            // Enumeration stops at the first non-null project. The array has one slot, so only
-            // that single project is updated below.
+            // The enumerator gives one project at a time; every loaded project is gathered.
             while (    (I_Result = I_IEnumHierarchies.Next(1, I_IVsHierarchy, out I_uiFetched)) == VSConstants.S_OK
                     && I_uiFetched == 1
                    )
@@ -241,12 +241,12 @@ namespace Cpp4RobotsVisualStudioExtension
                     && I_IVsHierarchy[0] != null
                    )
                 {
-                    break;
+                    I_Hierarchies.Add(I_IVsHierarchy[0]);
                 }
             }
 
             bool isChanged = false;
-            foreach (IVsHierarchy I_Hierarchy in I_IVsHierarchy)
+            foreach (IVsHierarchy I_Hierarchy in I_Hierarchies)
             {
                 if (I_Hierarchy == null)
                 {
@@ -257,8 +257,12 @@ namespace Cpp4RobotsVisualStudioExtension
                 I_Hierarchy.GetProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_ExtObject, out pro);
                 Project pj = (Project)pro;
 
-                // The cast throws for projects that are not C++ projects.
-                VCProject proj = (VCProject)pj.Object;
+                // Projects that are not C++ projects are skipped.
+                VCProject proj = pj.Object as VCProject;
+                if (proj == null)
+                {
+                    continue;
+                }
 
                 foreach (VCConfiguration config in (IVCCollection)proj.Configurations)
                 {
