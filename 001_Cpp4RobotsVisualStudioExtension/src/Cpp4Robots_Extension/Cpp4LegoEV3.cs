@@ -394,18 +394,12 @@ namespace Cpp4Robots_Extension
         }
 
         //-----------------------------------------------------
-        // Compile_File - the GCC text goes to the Output pane and the Error List
+        // Compile_File
         //-----------------------------------------------------
         private Int32 Compile_File(C_File inFile, bool isDebug, bool isClearBefore, ref UInt32 ioErr, ref UInt32 ioWarn)
         {
             Int32 tResult = DLL_Cpp4Robots.Exp_Build_CompileFile(EV3, inFile.m_PathName, isDebug);
-
-            String tText;
-            Int32 tTextResult = Get_BuildText(DLL_Cpp4Robots.Exp_Build_GetText_Compile, out tText, ref ioErr, ref ioWarn);
-
-            m_Wnd_Output.Write(tText, isClearBefore);
-            m_Wnd_Output.Show();
-            m_Wnd_ErrorList.Write_GCCBuild(tText, false, isClearBefore);
+            Int32 tTextResult = Write_BuildText(DLL_Cpp4Robots.Exp_Build_GetText_Compile, false, isClearBefore, ref ioErr, ref ioWarn);
 
             return (tResult != 0) ? tResult : tTextResult;
         }
@@ -484,31 +478,24 @@ namespace Cpp4Robots_Extension
             // Link - its results join the compile results
             //
             tResult = DLL_Cpp4Robots.Exp_Build_Link(EV3, isDebug);
-
-            String tText;
-            Int32 tTextResult = Get_BuildText(DLL_Cpp4Robots.Exp_Build_GetText_Link, out tText, ref tErr, ref tWarn);
+            Int32 tTextResult = Write_BuildText(DLL_Cpp4Robots.Exp_Build_GetText_Link, true, isClearBefore, ref tErr, ref tWarn);
             if (tResult == 0)
             {
                 tResult = tTextResult;
             }
 
-            m_Wnd_Output.Write(tText, isClearBefore);
-            m_Wnd_Output.Show();
-            m_Wnd_ErrorList.Write_GCCBuild(tText, true, isClearBefore);
-
             Write_BuildEnd(inCommand, (tResult != 0 || tErr > 0) ? "link failed" : "succeeded", tResult, tErr, tWarn);
         }
 
         //-----------------------------------------------------
-        // Get_BuildText - the length first, then the text
+        // Write_BuildText
+        // - The GCC text (its length first, then the text) goes to the Output pane and the Error List
         //-----------------------------------------------------
-        private Int32 Get_BuildText(Fn_GetText inGetText, out String outText, ref UInt32 ioErr, ref UInt32 ioWarn)
+        private Int32 Write_BuildText(Fn_GetText inGetText, bool isLink, bool isClearBefore, ref UInt32 ioErr, ref UInt32 ioWarn)
         {
             UInt32 tTextLen = 0;
             UInt32 tErr = 0;
             UInt32 tWarn = 0;
-
-            outText = String.Empty;
 
             Int32 tResult = inGetText(EV3, null, ref tTextLen, ref tErr, ref tWarn);
             if (tResult != 0)
@@ -520,9 +507,12 @@ namespace Cpp4Robots_Extension
             tTextLen = (UInt32)tText.Capacity;
             tResult = inGetText(EV3, tText, ref tTextLen, ref tErr, ref tWarn);
 
-            outText = tText.ToString();
             ioErr += tErr;
             ioWarn += tWarn;
+
+            m_Wnd_Output.Write(tText.ToString(), isClearBefore);
+            m_Wnd_Output.Show();
+            m_Wnd_ErrorList.Write_GCCBuild(tText.ToString(), isLink, isClearBefore);
 
             return tResult;
         }
