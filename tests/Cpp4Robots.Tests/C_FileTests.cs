@@ -68,6 +68,11 @@ namespace Cpp4Robots.Tests
 
             Assert.True(tMain.Get_IncludeFiles(ref tIncludes, true));
             Assert.Equal(new[] { "a.h", "b.h", "c.h", "d.h", "e.h" }, tIncludes.Select(tFile => tFile.m_Name).OrderBy(tName => tName));
+
+            // Guarded headers that include each other.
+            Write("e.h", "#include \"a.h\"\n");
+            Assert.True(tMain.Get_IncludeFiles(ref tIncludes, true));
+            Assert.Equal(new[] { "a.h", "b.h", "c.h", "d.h", "e.h" }, tIncludes.Select(tFile => tFile.m_Name).OrderBy(tName => tName));
         }
 
         [Fact]

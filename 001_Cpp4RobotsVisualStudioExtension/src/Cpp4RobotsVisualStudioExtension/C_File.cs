@@ -191,7 +191,11 @@ namespace Cpp4RobotsVisualStudioExtension
         //------------------------------
         #region Add_Includes_Files
 
-        public bool Get_IncludeFiles(ref List<C_File> outIncludeFiles, bool isNested)
+        /// <summary>
+        /// With isNested, inScannedPaths holds the paths already scanned in this call, this file's
+        /// first; a header met again is skipped, so headers that include each other end the scan.
+        /// </summary>
+        public bool Get_IncludeFiles(ref List<C_File> outIncludeFiles, bool isNested, List<String> inScannedPaths = null)
         {
             if (isNested == false)
             {
@@ -207,6 +211,11 @@ namespace Cpp4RobotsVisualStudioExtension
             // failure.
             outIncludeFiles.Clear();
 
+            if (inScannedPaths == null)
+            {
+                inScannedPaths = new List<String>() { m_PathName };
+            }
+
             List< C_File> I_TempIncludeFiles = new List< C_File>();
 
             if (Get_IncludeFiles_Basic(ref I_TempIncludeFiles) == false)
@@ -218,11 +227,15 @@ namespace Cpp4RobotsVisualStudioExtension
             {
                 foreach (C_File I_File in I_TempIncludeFiles)
                 {
+                    if (inScannedPaths.Contains(I_File.m_PathName))
+                    {
+                        continue;
+                    }
+                    inScannedPaths.Add(I_File.m_PathName);
+
                     List<C_File> I_Temp2IncludeFiles = new List< C_File>();
 
-                    // Recursion has no cycle guard: two headers that include each other recurse
-                    // until the stack overflows.
-                    if (I_File.Get_IncludeFiles(ref I_Temp2IncludeFiles, true) == false)
+                    if (I_File.Get_IncludeFiles(ref I_Temp2IncludeFiles, true, inScannedPaths) == false)
                     {
                         return false;
                     }
