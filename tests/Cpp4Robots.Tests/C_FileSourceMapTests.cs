@@ -33,6 +33,12 @@ namespace Cpp4Robots.Tests
             Write("e.h", "int e2;\n");
             Assert.True(isChanged_NextPass());
             Assert.False(isChanged_NextPass());
+
+            // Both headers of a guarded include cycle edited before one build.
+            Write("a.h", "#include \"e.h\"\nint a2;\n");
+            Write("e.h", "#include \"a.h\"\nint e3;\n");
+            Assert.True(isChanged_NextPass());
+            Assert.False(isChanged_NextPass());
         }
 
         [Fact]

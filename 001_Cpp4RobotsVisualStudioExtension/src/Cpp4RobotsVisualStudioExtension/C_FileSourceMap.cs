@@ -173,6 +173,10 @@ namespace Cpp4RobotsVisualStudioExtension
                )
             {
                 // File이 변경된 경우, Include 파일에 대해서도 변경된 마킹.
+                // Marked first, so a header that includes this one back gets the cached result.
+                m_SrcFiles[inFile.m_PathName].m_ChangeMark = m_CurrentMark;
+                m_SrcFiles[inFile.m_PathName].m_isChange = true;
+
                 List<C_File> I_IncludeFiles = new List<C_File>();
 
                 if (inFile.Get_IncludeFiles(ref I_IncludeFiles, true) == true)
@@ -225,6 +229,11 @@ namespace Cpp4RobotsVisualStudioExtension
 
                 return false;
             }
+
+            // Marked unchanged first, so a header that includes this one back gets the cached
+            // result; its own check covers the headers of the cycle.
+            m_SrcFiles[inFile.m_PathName].m_ChangeMark = m_CurrentMark;
+            m_SrcFiles[inFile.m_PathName].m_isChange = false;
 
             bool bChanged = false;
             foreach (C_File I_File in I_AllIncludeFiles)
