@@ -24,7 +24,13 @@ namespace Cpp4Robots.Tests
             Assert.Equal(" warning: unused variable 'y'", tText);
             Assert.Equal(GCC_Build.E_ErrorType.Err_Type_Warning, tType);
 
+            Assert.True(GCC_Build.Output_ParseString_Compile("src/main.c:12:5: error: 'x' undeclared", ref tFile, ref tLine, ref tText, ref tType));
+            Assert.Equal("src/main.c", tFile);
+            Assert.Equal(12u, tLine);
+            Assert.Equal(" error: 'x' undeclared", tText);
+
             Assert.False(GCC_Build.Output_ParseString_Compile(@"In file included from C:\prj\main.c:3:", ref tFile, ref tLine, ref tText, ref tType));
+            Assert.False(GCC_Build.Output_ParseString_Compile("arm-none-linux-gnueabi-gcc: error: motor.c: No such file or directory", ref tFile, ref tLine, ref tText, ref tType));
         }
 
         [Fact]

@@ -23,10 +23,10 @@ namespace Cpp4RobotsVisualStudioExtension
         }
 
         /// <summary>
-        /// Expects "file:line:col: error|warning: text". The first colon is skipped so that a
-        /// drive-letter path like "C:\a.c" stays whole. A path without a drive letter is cut at the
-        /// line number, for example "a.c:12:3: error: x" gives the file "a.c:12". A line field that
-        /// is not a number throws from uint.Parse.
+        /// Expects "file:line:col: error|warning: text". A first colon right after one letter is
+        /// skipped so that a drive-letter path like "C:\a.c" stays whole; a path without a drive
+        /// letter, such as "a.c:12:3: error: x", ends at its first colon. A line whose line field is
+        /// not a number, such as "gcc: error: a.c: No such file", is not a compile message.
         /// </summary>
         public static bool Output_ParseString_Compile( String sLine, ref String outFile, ref uint outLine, ref String outText, ref E_ErrorType outErrType)
         {
@@ -54,7 +54,7 @@ namespace Cpp4RobotsVisualStudioExtension
             {
                 return false;
             }
-            int oldIndex = index + 1;
+            int oldIndex = (index == 1) ? index + 1 : 0;
 
             index = sLine.IndexOf(':', oldIndex);
             if (index < 0)
@@ -71,7 +71,10 @@ namespace Cpp4RobotsVisualStudioExtension
                 return false;
             }
             String sNum = sLine.Substring(oldIndex, index - oldIndex);
-            outLine = uint.Parse(sNum);
+            if (uint.TryParse(sNum, out outLine) == false)
+            {
+                return false;
+            }
 
             oldIndex = index + 1;
             index = sLine.IndexOf(':', oldIndex);
@@ -80,8 +83,7 @@ namespace Cpp4RobotsVisualStudioExtension
                 return false;
             }
 
-            // The text starts after the fourth colon, which is after the column in "C:\a.c:12:3:
-            // error: x".
+            // The text starts after the colon that follows the column, as in "C:\a.c:12:3: error: x".
             outText = sLine.Substring(index + 1);
 
             return true;
