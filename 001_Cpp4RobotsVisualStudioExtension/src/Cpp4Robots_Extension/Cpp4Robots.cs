@@ -300,12 +300,19 @@ namespace Cpp4Robots_Extension
 
                         //
                         // Write into registry in HKEY LOCAL MACHINE
+                        // - Refused without administrator rights; the HKEY CURRENT USER value serves then
                         //
-                        Microsoft.Win32.Registry.SetValue(
-                        "HKEY_LOCAL_MACHINE\\SOFTWARE\\MeltaRix\\Cpp4Robots\\Engine",
-                        "InstallDir",
-                        m_Cpp4RobotsEngine_Dir
-                        );
+                        try
+                        {
+                            Microsoft.Win32.Registry.SetValue(
+                            "HKEY_LOCAL_MACHINE\\SOFTWARE\\MeltaRix\\Cpp4Robots\\Engine",
+                            "InstallDir",
+                            m_Cpp4RobotsEngine_Dir
+                            );
+                        }
+                        catch (Exception)
+                        {
+                        }
 
                         continue;
                     }
