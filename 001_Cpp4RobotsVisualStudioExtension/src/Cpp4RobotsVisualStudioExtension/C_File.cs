@@ -338,21 +338,19 @@ namespace Cpp4RobotsVisualStudioExtension
                 if (bCheckIndex4 >= 0)
                 {
                     String I_TempIncludingFileName = sLine.Substring(iPos_Next_WordCharacter_AfterInclude + 1, (bCheckIndex4 - iPos_Next_WordCharacter_AfterInclude - 1));
-                    // Trim returns a new string that is discarded, so surrounding spaces stay in
-                    // the name.
-                    I_TempIncludingFileName.Trim();
+                    I_TempIncludingFileName = I_TempIncludingFileName.Trim();
 
                     // 상대경로가 있을 수 있음.
                     String I_Temp1ForRelativePath = string.Empty;
-                    // A name shorter than two characters throws here. For "./x.h" only "x.h" is
-                    // kept, so the subfolder part is dropped.
-                    if (   I_TempIncludingFileName[0] == '.'
+                    // For "./sub/x.h", "sub/x.h" is kept.
+                    if (   I_TempIncludingFileName.Length > 1
+                        && I_TempIncludingFileName[0] == '.'
                         && (   I_TempIncludingFileName[1] == '/'
                             || I_TempIncludingFileName[1] == '\\'
                            )
                        )
                     {
-                        I_Temp1ForRelativePath = System.IO.Path.GetFileName(I_TempIncludingFileName);
+                        I_Temp1ForRelativePath = I_TempIncludingFileName.Substring(2);
                     }
                     else
                     {
@@ -410,14 +408,14 @@ namespace Cpp4RobotsVisualStudioExtension
             }
 
             byte[] I_MD5Bytes;
+            using (I_MD5)
             using (I_FileStream)
             {
                 I_MD5Bytes = I_MD5.ComputeHash(I_FileStream);
             }
 
-            // The 16 raw digest bytes are decoded as text with the system code page, so the string
-            // only serves for comparison on the same machine and is not readable hex.
-            outMD5 = System.Text.Encoding.Default.GetString(I_MD5Bytes);
+            // The 16 digest bytes as hex, so two different digests never give the same string.
+            outMD5 = BitConverter.ToString(I_MD5Bytes);
 
             return true;
         }
