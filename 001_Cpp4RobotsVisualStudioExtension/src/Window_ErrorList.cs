@@ -18,8 +18,6 @@ using Shell = Microsoft.VisualStudio.Shell;
 using ServiceProvider = Microsoft.VisualStudio.Shell.ServiceProvider;
 using Microsoft.VisualStudio.Shell.Interop;
 
-using MessageBox = System.Windows.MessageBox;
-
 /// <summary>
 /// Reports GCC compile and link diagnostics in the Error List through a single provider created
 /// once per instance.
