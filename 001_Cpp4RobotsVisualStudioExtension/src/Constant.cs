@@ -95,9 +95,9 @@ internal static class Constant_ProgressType
 internal static class Constant_Directory_IncludeHeader
 {
     /// <summary>
-    /// The same path is given with both separators, presumably so either form can be matched
-    /// against a project's include directories.
+    /// The same path with both separators, lower case: a project's include directory that
+    /// contains either one already holds the robot API include folder.
     /// </summary>
-    public const string IncludeHeader_LegoEV3_1 = "targetdevice\\lego\\ev3\\api\\include";
-    public const string IncludeHeader_LegoEV3_2 = "targetdevice/lego/ev3/api/include";
+    public const string IncludeHeader_LegoEV3_Backslash = "targetdevice\\lego\\ev3\\api\\include";
+    public const string IncludeHeader_LegoEV3_Slash = "targetdevice/lego/ev3/api/include";
 };

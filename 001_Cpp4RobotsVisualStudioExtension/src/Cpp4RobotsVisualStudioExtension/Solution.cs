@@ -308,11 +308,11 @@ namespace Cpp4RobotsVisualStudioExtension
                         {
                             // Either slash style counts as already present, so running this again
                             // does not add the folder twice.
-                            if (I_String.ToLower().Contains("targetdevice\\lego\\ev3\\api\\include"))
+                            if (I_String.ToLower().Contains(Constant_Directory_IncludeHeader.IncludeHeader_LegoEV3_Backslash))
                             {
                                 bFound = true;
                             }
-                            else if(I_String.ToLower().Contains("targetdevice/lego/ev3/api/include"))
+                            else if(I_String.ToLower().Contains(Constant_Directory_IncludeHeader.IncludeHeader_LegoEV3_Slash))
                             {
                                 bFound = true;
                             }
