@@ -114,21 +114,19 @@ namespace Cpp4RobotsVisualStudioExtension
                     if (prjItem != null)
                     {
                         // C_File
-                        int iValue = int.Parse(prjItem.Properties.Item("FileType").Value.ToString());
+                        int iFileType = int.Parse(prjItem.Properties.Item("FileType").Value.ToString());
                         C_File I_File = new C_File();
                         I_File.m_Name = prjItem.Properties.Item("Name").Value.ToString();
                         I_File.m_PathName = prjItem.Properties.Item("FullPath").Value.ToString();
-                        switch (iValue)
+                        switch (iFileType)
                         {
-                        // Numbers 0, 2 and 25 are FileType property values, with the meanings
-                        // given by the case labels.
-                        case 0:             // Normal
-                            String I_TempString = Path.GetExtension(I_File.m_Name);
-                            if (I_TempString.ToLower() == ".c")
+                        case (int)eFileType.eFileTypeCppCode:       // Normal
+                            String I_SourceExtension = Path.GetExtension(I_File.m_Name);
+                            if (I_SourceExtension.ToLower() == ".c")
                             {
                                 I_File.m_Type = C_File.E_FileType.FileType_c;
                             }
-                            else if (I_TempString.ToLower() == ".cpp")
+                            else if (I_SourceExtension.ToLower() == ".cpp")
                             {
                                 I_File.m_Type = C_File.E_FileType.FileType_cpp;
                             }
@@ -137,16 +135,16 @@ namespace Cpp4RobotsVisualStudioExtension
                                 I_File.m_Type = C_File.E_FileType.FileType_None;
                             }
                             break;
-                        case 2:     // Header
+                        case (int)eFileType.eFileTypeCppHeader:     // Header
                             I_File.m_Type = C_File.E_FileType.FileType_h;
                             break;
-                        case 25:    // Resource
-                            String I_TempString2 = Path.GetExtension(I_File.m_Name);
-                            if (I_TempString2.ToLower() == ".rsf")
+                        case (int)eFileType.eFileTypeDocument:      // Resource
+                            String I_ResourceExtension = Path.GetExtension(I_File.m_Name);
+                            if (I_ResourceExtension.ToLower() == ".rsf")
                             {
                                 I_File.m_Type = C_File.E_FileType.FileType_rsf;
                             }
-                            else if (I_TempString2.ToLower() == ".rgf")
+                            else if (I_ResourceExtension.ToLower() == ".rgf")
                             {
                                 I_File.m_Type = C_File.E_FileType.FileType_rgf;
                             }
@@ -300,11 +298,11 @@ namespace Cpp4RobotsVisualStudioExtension
                     }
                     else
                     {
-                        String[] inStrings;
-                        C_Utils_String.Split(vcCLCompilerTool.AdditionalIncludeDirectories, ';', out inStrings);
+                        String[] I_IncludeDirs;
+                        C_Utils_String.Split(vcCLCompilerTool.AdditionalIncludeDirectories, ';', out I_IncludeDirs);
 
                         Boolean bFound = false;
-                        foreach (String I_String in inStrings)
+                        foreach (String I_String in I_IncludeDirs)
                         {
                             // Either slash style counts as already present, so running this again
                             // does not add the folder twice.
