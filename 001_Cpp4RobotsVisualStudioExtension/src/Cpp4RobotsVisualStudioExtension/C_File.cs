@@ -103,15 +103,15 @@ namespace Cpp4RobotsVisualStudioExtension
                 return false;
             }
 
-            C_File I_MyClass = (C_File)obj;
+            C_File I_Other = (C_File)obj;
             // All five fields must match, so the same path with a new size or digest counts as a
             // different file. m_Hash is compared through S_HashData's operator, so two null hashes
             // are equal.
-            return ( m_Name == I_MyClass.m_Name
-                  && m_PathName == I_MyClass.m_PathName
-                  && m_Type == I_MyClass.m_Type
-                  && m_Size == I_MyClass.m_Size
-                  && m_Hash == I_MyClass.m_Hash
+            return ( m_Name == I_Other.m_Name
+                  && m_PathName == I_Other.m_PathName
+                  && m_Type == I_Other.m_Type
+                  && m_Size == I_Other.m_Size
+                  && m_Hash == I_Other.m_Hash
                    );
         }
 
@@ -233,19 +233,19 @@ namespace Cpp4RobotsVisualStudioExtension
                     }
                     inScannedPaths.Add(I_File.m_PathName);
 
-                    List<C_File> I_Temp2IncludeFiles = new List< C_File>();
+                    List<C_File> I_NestedIncludeFiles = new List< C_File>();
 
-                    if (I_File.Get_IncludeFiles(ref I_Temp2IncludeFiles, true, inScannedPaths) == false)
+                    if (I_File.Get_IncludeFiles(ref I_NestedIncludeFiles, true, inScannedPaths) == false)
                     {
                         return false;
                     }
-                    if (I_Temp2IncludeFiles.Count > 0)
+                    if (I_NestedIncludeFiles.Count > 0)
                     {
-                        foreach (C_File I_File2 in I_Temp2IncludeFiles)
+                        foreach (C_File I_NestedFile in I_NestedIncludeFiles)
                         {
-                            if (outIncludeFiles.Contains(I_File2) == false)
+                            if (outIncludeFiles.Contains(I_NestedFile) == false)
                             {
-                                outIncludeFiles.Add(I_File2);
+                                outIncludeFiles.Add(I_NestedFile);
                             }
                         }
                     }
@@ -320,7 +320,7 @@ namespace Cpp4RobotsVisualStudioExtension
                     }
                 }
 
-                Char I_TempChar = '\"';
+                Char I_ClosingChar = '\"';
                 // The search starts 7 characters after the keyword ("include".Length), so the name
                 // must follow it. Quotes are tried before angle brackets.
                 int iPos_Next_WordCharacter_AfterInclude = sLine.IndexOf("\"", iPos_ContainWord_Include + 7);
@@ -331,17 +331,17 @@ namespace Cpp4RobotsVisualStudioExtension
                     {
                         continue;
                     }
-                    I_TempChar = '>';
+                    I_ClosingChar = '>';
                 }
 
-                int bCheckIndex4 = sLine.IndexOf(I_TempChar, iPos_Next_WordCharacter_AfterInclude + 1);
-                if (bCheckIndex4 >= 0)
+                int iPos_Closing_Char = sLine.IndexOf(I_ClosingChar, iPos_Next_WordCharacter_AfterInclude + 1);
+                if (iPos_Closing_Char >= 0)
                 {
-                    String I_TempIncludingFileName = sLine.Substring(iPos_Next_WordCharacter_AfterInclude + 1, (bCheckIndex4 - iPos_Next_WordCharacter_AfterInclude - 1));
+                    String I_TempIncludingFileName = sLine.Substring(iPos_Next_WordCharacter_AfterInclude + 1, (iPos_Closing_Char - iPos_Next_WordCharacter_AfterInclude - 1));
                     I_TempIncludingFileName = I_TempIncludingFileName.Trim();
 
                     // 상대경로가 있을 수 있음.
-                    String I_Temp1ForRelativePath = string.Empty;
+                    String I_RelativePath = string.Empty;
                     // For "./sub/x.h", "sub/x.h" is kept.
                     if (   I_TempIncludingFileName.Length > 1
                         && I_TempIncludingFileName[0] == '.'
@@ -350,22 +350,22 @@ namespace Cpp4RobotsVisualStudioExtension
                            )
                        )
                     {
-                        I_Temp1ForRelativePath = I_TempIncludingFileName.Substring(2);
+                        I_RelativePath = I_TempIncludingFileName.Substring(2);
                     }
                     else
                     {
-                        I_Temp1ForRelativePath = I_TempIncludingFileName;
+                        I_RelativePath = I_TempIncludingFileName;
                     }
 
                     // Resolved only against this file's own folder. Includes found only through
                     // include paths, such as most <...> headers, are not existing files here and
                     // are skipped.
-                    String I_FileNamePath = Path.GetDirectoryName(m_PathName) + "\\" + I_Temp1ForRelativePath;
+                    String I_FileNamePath = Path.GetDirectoryName(m_PathName) + "\\" + I_RelativePath;
 
                     if (File.Exists(I_FileNamePath) == true)
                     {
                         C_File I_File = new C_File();
-                        I_File.m_Name = System.IO.Path.GetFileName(I_Temp1ForRelativePath);
+                        I_File.m_Name = System.IO.Path.GetFileName(I_RelativePath);
                         I_File.m_PathName = I_FileNamePath;
                         I_File.m_Type = C_File.Get_FileType(I_File.m_Name);
                         I_File.m_Size = new System.IO.FileInfo(I_File.m_PathName).Length;

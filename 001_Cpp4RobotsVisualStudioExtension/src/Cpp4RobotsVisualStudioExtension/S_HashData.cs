@@ -53,8 +53,8 @@ namespace Cpp4RobotsVisualStudioExtension
                 return false;
             }
 
-            S_HashData I_MyClass = (S_HashData)obj;
-            return (m_MD5 == I_MyClass.m_MD5);
+            S_HashData I_Other = (S_HashData)obj;
+            return (m_MD5 == I_Other.m_MD5);
         }
 
         /// <summary>
