@@ -101,13 +101,13 @@ namespace Cpp4RobotsVisualStudioExtension
 
             String sTemp = sLine.ToLower();
 
-            int findUndefined = sTemp.IndexOf("undefined");
-            if (findUndefined >= 0)
+            int findKeyword = sTemp.IndexOf("undefined");
+            if (findKeyword >= 0)
             {
                 outErrType = E_ErrorType.Err_Type_Error;
 
                 outText = sLine;
-                int findLastColon = sLine.LastIndexOf(':', findUndefined);
+                int findLastColon = sLine.LastIndexOf(':', findKeyword);
                 if (findLastColon < 0)
                 {
                     return true;
@@ -115,16 +115,16 @@ namespace Cpp4RobotsVisualStudioExtension
                 // The two colons nearest before the match enclose the line number in "file:12:
                 // undefined ...". When the line field is not a number, outLine is 0 and the file
                 // still gets the text before it.
-                int findLastColon2 = sLine.LastIndexOf(':', findLastColon - 1);
-                if (findLastColon2 < 0)
+                int findLineStartColon = sLine.LastIndexOf(':', findLastColon - 1);
+                if (findLineStartColon < 0)
                 {
                     return true;
                 }
 
-                outFile = sLine.Substring(0, findLastColon2);
+                outFile = sLine.Substring(0, findLineStartColon);
                 try
                 {
-                    String sNum = sLine.Substring(findLastColon2 + 1, findLastColon - findLastColon2 - 1);
+                    String sNum = sLine.Substring(findLineStartColon + 1, findLastColon - findLineStartColon - 1);
                     outLine = UInt32.Parse(sNum);
                 }
                 catch (Exception)
@@ -132,44 +132,44 @@ namespace Cpp4RobotsVisualStudioExtension
                     outLine = 0;
                 }
 
-                outText = sLine.Substring(findUndefined);
+                outText = sLine.Substring(findKeyword);
 
                 return true;
             }
             else
             {
-                findUndefined = sTemp.IndexOf("multiple");
-                if (findUndefined >= 0)
+                findKeyword = sTemp.IndexOf("multiple");
+                if (findKeyword >= 0)
                 {
                     outErrType = E_ErrorType.Err_Type_Error;
 
                     outText = sLine;
-                    int findLastColon = sLine.LastIndexOf(':', findUndefined);
+                    int findLastColon = sLine.LastIndexOf(':', findKeyword);
                     if (findLastColon < 0)
                     {
                         return true;
                     }
 
                     outFile = sLine.Substring(0, findLastColon);
-                    outText = sLine.Substring(findUndefined);
+                    outText = sLine.Substring(findKeyword);
                     return true;
                 }
                 else
                 {
-                    findUndefined = sTemp.IndexOf("file not recognized");
-                    if (findUndefined >= 0)
+                    findKeyword = sTemp.IndexOf("file not recognized");
+                    if (findKeyword >= 0)
                     {
                         outErrType = E_ErrorType.Err_Type_Error;
 
                         outText = sLine;
-                        int findLastColon = sLine.LastIndexOf(':', findUndefined);
+                        int findLastColon = sLine.LastIndexOf(':', findKeyword);
                         if (findLastColon < 0)
                         {
                             return true;
                         }
 
                         outFile = sLine.Substring(0, findLastColon);
-                        outText = sLine.Substring(findUndefined);
+                        outText = sLine.Substring(findKeyword);
                         return true;
                     }
                 }
