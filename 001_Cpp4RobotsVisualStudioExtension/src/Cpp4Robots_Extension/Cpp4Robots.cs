@@ -35,7 +35,7 @@ namespace Cpp4Robots_Extension
         private Window_ErrorList m_Wnd_ErrorList = null;
 
         private string m_Cpp4RobotsEngine_Dir = null;
-        private EnvDTE.DTE m_DTE_Solution = null;
+        private EnvDTE.DTE m_DTE = null;
         private Solution m_Solution = null;
         private Cpp4LegoEV3 m_Extension_LegoEV3 = null;
         /// <summary>
@@ -74,7 +74,7 @@ namespace Cpp4Robots_Extension
             {
                 throw new ArgumentNullException("DTE Error");
             }
-            m_DTE_Solution = dte;
+            m_DTE = dte;
 
             //
             // Initialize Cpp4Robots_Engine.dll
@@ -343,7 +343,7 @@ namespace Cpp4Robots_Extension
             //
             // Create Window: Output
             //
-            m_Wnd_Output = new Window_Output(m_Package, m_DTE_Solution);
+            m_Wnd_Output = new Window_Output(m_Package, m_DTE);
             if (m_Wnd_Output == null)
             {
                 return false;
@@ -370,7 +370,7 @@ namespace Cpp4Robots_Extension
             //
             // Get HWND for Visual Studio main window
             //
-            EnvDTE.Window tWindow = this.m_DTE_Solution.ActiveWindow;
+            EnvDTE.Window tWindow = this.m_DTE.ActiveWindow;
             if (tWindow != null)
             {
                 // If the active window already meets all three conditions, the loop is skipped.
@@ -423,9 +423,9 @@ namespace Cpp4Robots_Extension
             // Send Object address of Visual Studio DTE interface
             // - On object construct to DLL
             //
-            if(m_DTE_Solution != null)            
+            if(m_DTE != null)            
             { 
-                m_Extension_LegoEV3.Set_DTE(m_DTE_Solution);
+                m_Extension_LegoEV3.Set_DTE(m_DTE);
             }
             if (m_Solution != null)
             {
@@ -565,17 +565,17 @@ namespace Cpp4Robots_Extension
             // EV3 Doc
             //
             var cmdId_Doc = new CommandID(CommandSet, Constant_CommandID.CMD_ID_EV3Doc);
-            var cmdDlgDoc = new MenuCommand(this.m_Extension_LegoEV3.StartDoc_Callback, cmdId_Doc);
+            var cmdDoc = new MenuCommand(this.m_Extension_LegoEV3.StartDoc_Callback, cmdId_Doc);
 
-            mcs.AddCommand(cmdDlgDoc);
+            mcs.AddCommand(cmdDoc);
 
             //
             // EV3 Compile One from Solution Explorer context menu
             //
-            var cmdId_CompileFile2 = new CommandID(CommandSet, Constant_CommandID.CMD_ID_EV3CompileOne_SolutionMenu);
-            var cmdCompileFile2 = new MenuCommand(this.m_Extension_LegoEV3.CompileFileSolutionMenu_Callback, cmdId_CompileFile2);
+            var cmdId_CompileFile_SolutionMenu = new CommandID(CommandSet, Constant_CommandID.CMD_ID_EV3CompileOne_SolutionMenu);
+            var cmdCompileFile_SolutionMenu = new MenuCommand(this.m_Extension_LegoEV3.CompileFileSolutionMenu_Callback, cmdId_CompileFile_SolutionMenu);
 
-            mcs.AddCommand(cmdCompileFile2);
+            mcs.AddCommand(cmdCompileFile_SolutionMenu);
 
         }
 
