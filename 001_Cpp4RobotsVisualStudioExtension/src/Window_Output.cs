@@ -122,8 +122,8 @@ internal class Window_Output : Microsoft.VisualStudio.Shell.Package
 
         // This is the shared Build pane, so Clear in Write also wipes Visual Studio's own build
         // output.
-        var tOutputWindowPaneAddress = VSConstants.GUID_BuildOutputWindowPane;
-        if (tOutputWindow.GetPane(ref tOutputWindowPaneAddress, out m_Pane) != VSConstants.S_OK)
+        var tBuildPaneGuid = VSConstants.GUID_BuildOutputWindowPane;
+        if (tOutputWindow.GetPane(ref tBuildPaneGuid, out m_Pane) != VSConstants.S_OK)
         {
             return false;
         }
