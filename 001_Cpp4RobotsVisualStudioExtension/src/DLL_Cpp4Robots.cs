@@ -4,7 +4,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 
 //
-// -------------------------- Cpp4Robots_Engine.dll export dll export functions ----------------
+// -------------------------- Cpp4Robots_Engine.dll export functions ----------------
 //
 //
 // Cpp4Robots_Engine.dll export functions
@@ -193,7 +193,7 @@ public static class DLL_Cpp4Robots
         );
 
     //---------------------------------------------------------
-    // Documentation SRun
+    // Documentation Run
     //---------------------------------------------------------
     [DllImport("Cpp4Robots_Engine.dll")]
     public static extern Int32 Exp_DocumentationRun(

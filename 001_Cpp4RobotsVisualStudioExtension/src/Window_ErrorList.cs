@@ -89,7 +89,7 @@ internal class Window_ErrorList
     public bool Write_GCCBuild(string inBuildMsg, bool isLink, bool isClearBefore)
     {
         //
-        // Write GCC build message to Output browser window
+        // Write GCC build message to the Error List
         //
         if (m_Provider_ErrorList == null)
         {

@@ -189,7 +189,7 @@ namespace Cpp4RobotsVisualStudioExtension
         #endregion Set_Hash
 
         //------------------------------
-        #region Add_Includes_Files
+        #region Get_IncludeFiles, Get_MD5
 
         /// <summary>
         /// With isNested, inScannedPaths holds the paths already scanned in this call, this file's
@@ -420,7 +420,7 @@ namespace Cpp4RobotsVisualStudioExtension
             return true;
         }
 
-        #endregion Add_Includes_Files
+        #endregion Get_IncludeFiles, Get_MD5
 
         //------------------------------
         public static E_FileType Get_FileType(String inFileName)

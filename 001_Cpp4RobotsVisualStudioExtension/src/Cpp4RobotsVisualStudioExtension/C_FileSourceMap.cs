@@ -86,7 +86,7 @@ namespace Cpp4RobotsVisualStudioExtension
         #endregion public: Clear, Add, Delete
 
         //------------------------------
-        #region Get_CurrentMark, Set_CurrentMark, SetCurrentMark_File
+        #region GetCurrentMark, SetCurrentMark, SetCurrentMarkFile
 
         public int GetCurrentMark()
         {
