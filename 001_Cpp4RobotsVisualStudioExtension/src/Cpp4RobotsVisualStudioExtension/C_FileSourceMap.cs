@@ -231,7 +231,8 @@ namespace Cpp4RobotsVisualStudioExtension
             }
 
             // Marked unchanged first, so a header that includes this one back gets the cached
-            // result; its own check covers the headers of the cycle.
+            // result; its own check covers the headers of the cycle. Only the cached entry is
+            // marked; the inFile object passed in is not updated.
             m_SrcFiles[inFile.m_PathName].m_ChangeMark = m_CurrentMark;
             m_SrcFiles[inFile.m_PathName].m_isChange = false;
 
@@ -265,11 +266,6 @@ namespace Cpp4RobotsVisualStudioExtension
 
                 return true;
             }
-
-            // Only the cached entry gets the current mark here; the inFile object passed in is not
-            // updated.
-            m_SrcFiles[inFile.m_PathName].m_ChangeMark = m_CurrentMark;
-            m_SrcFiles[inFile.m_PathName].m_isChange = false;
 
             return false;
         }
