@@ -122,15 +122,8 @@ namespace Cpp4RobotsVisualStudioExtension
                 }
 
                 outFile = sLine.Substring(0, findLineStartColon);
-                try
-                {
-                    String sNum = sLine.Substring(findLineStartColon + 1, findLastColon - findLineStartColon - 1);
-                    outLine = UInt32.Parse(sNum);
-                }
-                catch (Exception)
-                {
-                    outLine = 0;
-                }
+                String sNum = sLine.Substring(findLineStartColon + 1, findLastColon - findLineStartColon - 1);
+                uint.TryParse(sNum, out outLine);                   // 0 when not a number
 
                 outText = sLine.Substring(findKeyword);
 
